@@ -1,0 +1,6 @@
+// Starts both stand-ins on 127.0.0.1 (the ports that example/App.config names) and runs until stopped.
+using Stubs;
+
+SmsGatewayStub.Start("http://127.0.0.1:5080/");
+Console.WriteLine("SMS gateway stand-in on http://127.0.0.1:5080/; Ctrl+C stops them.");
+Thread.Sleep(Timeout.Infinite);
