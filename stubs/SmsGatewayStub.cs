@@ -54,6 +54,7 @@ public static class SmsGatewayStub
                 }
                 else if (!Tokens.Contains(bearer))
                 {
+                    // not a token this gateway issued: the answer stays 401
                 }
                 else if (!Templates.TryGetValue((string)request["Content_Template_Id"] ?? "", out var text))
                     status = path == "/send" ? 400 : 404;

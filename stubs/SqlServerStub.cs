@@ -212,8 +212,9 @@ public static class SqlServerStub
                     string mobileNo = Arg("@MobileNo"), otp = Arg("@GeneratedOTP");
                     var user = Users.Find(u => u.MobileNo == mobileNo);
                     if (user == null) return (new[] { "res" }, new());
-                    if (user.Otp == otp) user.Verified = true;
-                    return (new[] { "res" }, new() { new[] { user.Otp == otp ? "1" : "2" } });
+                    bool matched = user.Otp == otp;
+                    if (matched) user.Verified = true;
+                    return (new[] { "res" }, new() { new[] { matched ? "1" : "2" } });
                 }
                 if (ind == "3")
                 {
