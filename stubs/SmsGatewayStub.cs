@@ -17,6 +17,8 @@ public static class SmsGatewayStub
 
     public static readonly List<(string Target, string Text)> Outbox = new();
     static readonly HashSet<string> Tokens = new();
+    // Set by a test alone: every endpoint then fails, as a gateway that is down does.
+    public static bool Down;
 
     public static void Start(string prefix)
     {
@@ -43,7 +45,9 @@ public static class SmsGatewayStub
             string bearer = (context.Request.Headers["Authorization"] ?? "").Replace("Bearer ", "");
             lock (Tokens)
             {
-                if (path == "/token")
+                if (Down)
+                    status = 503;
+                else if (path == "/token")
                 {
                     if (new[] { "Username", "Password", "Service_Id" }.All(k => !string.IsNullOrEmpty((string)request[k])))
                     {

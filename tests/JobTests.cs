@@ -31,6 +31,12 @@ public class JobTests
         return (res.successcode, res.msg);
     }
 
+    static APIResponse WhileGatewayDown(Func<APIResponse> job)
+    {
+        SmsGatewayStub.Down = true;
+        try { return job(); } finally { SmsGatewayStub.Down = false; }
+    }
+
     static APIResponse Login(string loginId, string password) =>
         new DL_Login().GetLogin(new ClsUserMaster { LoginID = loginId, UserPassword = password });
 
@@ -60,6 +66,9 @@ public class JobTests
 
         res = Register("9000000011", "ravi2", "pw1");
         Assert.Equal(("2", "Mobile No. already Exists"), (res.successcode, res.msg));
+
+        res = WhileGatewayDown(() => Register("9000000012", "ravi3", "pw1"));
+        Assert.Equal(("0", "Some error Occure"), (res.successcode, res.msg));
     }
 
     [Fact]
@@ -82,6 +91,9 @@ public class JobTests
         Assert.NotEqual(first, Otp("9000000031"));
         Assert.Equal("2", Verify("9000000031", first).Item1);
         Assert.Equal("1", Verify("9000000031", Otp("9000000031")).Item1);
+
+        res = WhileGatewayDown(() => new DL_OtpVerification().ResentOTP("9000000031"));
+        Assert.Equal(("0", "Some error Occure"), (res.successcode, res.msg));
 
         res = new DL_OtpVerification().ResentOTP("9000000039");
         Assert.Equal(("0", "Record not found"), (res.successcode, res.msg));

@@ -95,7 +95,11 @@ namespace DataAccess.Common
                                 DL_ClsCommon objClsCommon = new DL_ClsCommon();
                                 ComplainReg obj = new ComplainReg();
                                 obj.var_1 = TempId;
-                                objClsCommon.CallSMSGetApi(MobileNo, "1407161769114350582", obj);
+                                APIResponse smsResult = objClsCommon.CallSMSGetApi(MobileNo, "1407161769114350582", obj);
+                                if (smsResult.successcode != "1")
+                                {
+                                    return smsResult;
+                                }
                             }
                             res.successcode = "1";
                             res.data = dt;

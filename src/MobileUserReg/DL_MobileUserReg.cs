@@ -48,7 +48,11 @@ namespace DataAccess.MobileUserReg
                                 DL_ClsCommon objClsCommon = new DL_ClsCommon();
                                 ComplainReg obj = new ComplainReg();
                                 obj.var_1 = TempId;
-                                objClsCommon.CallSMSGetApi(mobileNo, "1407161769114350582", obj);
+                                APIResponse smsResult = objClsCommon.CallSMSGetApi(mobileNo, "1407161769114350582", obj);
+                                if (smsResult.successcode != "1")
+                                {
+                                    return smsResult;
+                                }
                             }
                             res.successcode = "1";
                             res.data = ds.Tables[0];
