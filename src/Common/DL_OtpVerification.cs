@@ -88,14 +88,14 @@ namespace DataAccess.Common
                         if (dt.Rows[0]["res"].ToString() == "1")
                         {
                             string mobileNo = dt.Rows[0]["MobileNo"].ToString();
-                            string TempId = dt.Rows[0]["GeneratedOTP"].ToString();
+                            string otp = dt.Rows[0]["GeneratedOTP"].ToString();
                             dt.Columns.Remove("GeneratedOTP");
                             if (MobileNo != "")
                             {
                                 DL_ClsCommon objClsCommon = new DL_ClsCommon();
-                                ComplainReg obj = new ComplainReg();
-                                obj.var_1 = TempId;
-                                APIResponse smsResult = objClsCommon.CallSMSGetApi(MobileNo, "1407161769114350582", obj);
+                                ComplainReg templateValues = new ComplainReg();
+                                templateValues.var_1 = otp;
+                                APIResponse smsResult = objClsCommon.CallSMSGetApi(MobileNo, "1407161769114350582", templateValues);
                                 if (smsResult.successcode != "1")
                                 {
                                     return smsResult;

@@ -41,14 +41,14 @@ namespace DataAccess.MobileUserReg
                         if(ds.Tables[0].Rows[0]["res"].ToString()=="1")
                         {
                             string mobileNo = ds.Tables[0].Rows[0]["MobileNo"].ToString();
-                            string TempId = ds.Tables[0].Rows[0]["GeneratedOTP"].ToString();
+                            string otp = ds.Tables[0].Rows[0]["GeneratedOTP"].ToString();
                             ds.Tables[0].Columns.Remove("GeneratedOTP");
                             if (mobileNo != "")
                             {
                                 DL_ClsCommon objClsCommon = new DL_ClsCommon();
-                                ComplainReg obj = new ComplainReg();
-                                obj.var_1 = TempId;
-                                APIResponse smsResult = objClsCommon.CallSMSGetApi(mobileNo, "1407161769114350582", obj);
+                                ComplainReg templateValues = new ComplainReg();
+                                templateValues.var_1 = otp;
+                                APIResponse smsResult = objClsCommon.CallSMSGetApi(mobileNo, "1407161769114350582", templateValues);
                                 if (smsResult.successcode != "1")
                                 {
                                     return smsResult;
