@@ -30,9 +30,9 @@ namespace DataAccess.Common
                 request.AddParameter("application/json", strTokenReqObj, ParameterType.RequestBody);
 
                 IRestResponse response = client.Execute(request);
-                var obj = response.Content.ToString();
-                obj = obj.Replace('"', ' ').Trim();
-                var authorizationVal = "Bearer " + obj;
+                var token = response.Content.ToString();
+                token = token.Replace('"', ' ').Trim();
+                var authorizationVal = "Bearer " + token;
 
 
                 //Template code
@@ -119,78 +119,78 @@ namespace DataAccess.Common
             smsObj.Consent_Template_Id = obj.Consent_Template_Id;
             smsObj.Content_Template_Id = obj.Content_Template_Id;
 
-            Template_Keys_and_ValuesCLS[] obj1 = new Template_Keys_and_ValuesCLS[obj.Template_Keys_and_Values.Length];
+            Template_Keys_and_ValuesCLS[] keysAndValues = new Template_Keys_and_ValuesCLS[obj.Template_Keys_and_Values.Length];
             for (int i = 0; i < obj.Template_Keys_and_Values.Length; i++)
             {
                 if (obj.Template_Keys_and_Values[i].Key == "var" || obj.Template_Keys_and_Values[i].Key == "var_1")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
                     if (obj.Template_Keys_and_Values[i].Key == "var_1")
                     {
-                        obj1[i].Value = complainReg.var_1;
+                        keysAndValues[i].Value = complainReg.var_1;
                     }
                     else if (obj.Template_Keys_and_Values[i].Key == "var")
                     {
-                        obj1[i].Value = complainReg.var_1;
+                        keysAndValues[i].Value = complainReg.var_1;
                     }
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_2")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_2;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_2;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_3")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_3;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_3;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_4")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_4;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_4;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_5")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_5;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_5;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_6")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_6;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_6;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_7")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_7;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_7;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_8")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_8;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_8;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_9")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_9;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_9;
                 }
                 else if (obj.Template_Keys_and_Values[i].Key == "var_10")
                 {
-                    obj1[i] = new Template_Keys_and_ValuesCLS();
-                    obj1[i].Key = obj.Template_Keys_and_Values[i].Key;
-                    obj1[i].Value = complainReg.var_10;
+                    keysAndValues[i] = new Template_Keys_and_ValuesCLS();
+                    keysAndValues[i].Key = obj.Template_Keys_and_Values[i].Key;
+                    keysAndValues[i].Value = complainReg.var_10;
                 }
             }
-            smsObj.Template_Keys_and_Values = obj1;
+            smsObj.Template_Keys_and_Values = keysAndValues;
             string strReqSendSms = JsonConvert.SerializeObject(smsObj);
             return strReqSendSms;
         }
