@@ -30,7 +30,7 @@ namespace DataAccess.Common
                 request.AddParameter("application/json", strTokenReqObj, ParameterType.RequestBody);
 
                 IRestResponse response = client.Execute(request);
-                var token = response.Content.ToString();
+                var token = response.Content;
                 token = token.Replace('"', ' ').Trim();
                 var authorizationVal = "Bearer " + token;
 
@@ -89,7 +89,7 @@ namespace DataAccess.Common
             catch (Exception ex)
             {
                 res.successcode = "0";
-                res.msg = ex.Message.ToString();
+                res.msg = ex.Message;
                 res.data = null;
             }
             return res;
@@ -103,8 +103,7 @@ namespace DataAccess.Common
             token_Parameter.Service_Id = ConfigurationManager.AppSettings["smssenderId"];
             token_Parameter.Token_Id = "1";
             token_Parameter.IP_Addresses = null;
-            string objSer = JsonConvert.SerializeObject(token_Parameter);
-            return objSer;
+            return JsonConvert.SerializeObject(token_Parameter);
         }
 
         public string Get_Req_For_SendSms(string MobileNo, smsRes obj,ComplainReg complainReg)
@@ -191,8 +190,7 @@ namespace DataAccess.Common
                 }
             }
             smsObj.Template_Keys_and_Values = keysAndValues;
-            string strReqSendSms = JsonConvert.SerializeObject(smsObj);
-            return strReqSendSms;
+            return JsonConvert.SerializeObject(smsObj);
         }
     }
 
